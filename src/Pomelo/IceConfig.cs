@@ -1,0 +1,17 @@
+using System.Collections.Concurrent;
+using CommonLang;
+using CommonLang.Mt;
+using Ice;
+using IManager = CommonLang.Mt.IManager<CommonLang.Mt.IManagerThread>;
+
+namespace Pomelo
+{
+    public class IceConfig
+    {
+        public string host = "127.0.0.1";
+        public int port ;
+        public bool isWarnConnections = true;
+        public bool isTraceNetwork = false;
+        public bool isTraceProtocol = false;
+    }
+} // namespace Pomelo
