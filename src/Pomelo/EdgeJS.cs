@@ -8,7 +8,7 @@ namespace Pomelo
 {
     public class EdgeJS {
         
-        IZone zone = null;
+        static IZone zone = null;
         CommonLang.Log.Logger log = null;
         private bool isInit = false;
         /// <summary>
@@ -101,7 +101,7 @@ namespace Pomelo
 
                 logConfig.configFile = input.logConfig.configFile;
                 logConfig.outputPath = input.logConfig.outputPath;
-                logConfig.level = input.logConfig.level;
+                logConfig.level = (uint)input.logConfig.level;
                 logConfig.serverId = input.logConfig.serverId;
 
                 iceConfig.host = input.iceConfig.host;

@@ -9,6 +9,7 @@ using log4net.Config;
 using log4net.Layout;
 using log4net.Repository.Hierarchy;
 using Newtonsoft.Json;
+using Logger = CommonLang.Log.Logger;
 
 namespace Pomelo
 {
