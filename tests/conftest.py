@@ -17,6 +17,8 @@ ROOT = pathlib.Path(__file__).resolve().parent.parent
 Ice.loadSlice("-I" + Ice.getSliceDir() + " " + str(ROOT / "src/BattleIce/BattleIce.ice"))
 import BattleIce  # noqa: E402
 
+# What the README's start does for edge-js under Mono.
+NODE_ENV = dict(os.environ, LD_PRELOAD="/usr/lib/libmonosgen-2.0.so.1")
 JOIN_OK, JOIN_RECONNECT, ALREADY_EXISTS, PARAM_ERROR = 0, 1, -1, -2
 
 
@@ -46,10 +48,9 @@ class Service:
         (folder / "settings.json").write_text(json.dumps(settings))
         self.log = folder / "pomelo.log"
         self.console = folder / "console.txt"
-        env = dict(os.environ, LD_PRELOAD="/usr/lib/libmonosgen-2.0.so.1")
         with open(self.console, "w") as out:
             self.proc = subprocess.Popen(["node", "host/index.js", str(folder / "settings.json")],
-                                         cwd=ROOT, env=env, stdout=out, stderr=subprocess.STDOUT)
+                                         cwd=ROOT, env=NODE_ENV, stdout=out, stderr=subprocess.STDOUT)
         deadline = time.time() + 60
         while "init returned" not in self.output() and self.proc.poll() is None and time.time() < deadline:
             time.sleep(0.2)

@@ -1,11 +1,10 @@
 """The host's start and stop through edge-js, and the logging set up by the start."""
 import json
-import os
 import socket
 import subprocess
 import time
 
-from conftest import ROOT, Service, free_port, listening
+from conftest import NODE_ENV, ROOT, Service, free_port, listening
 
 
 def test_init_starts_faststream_and_ice_on_the_configured_ports(service):
@@ -34,7 +33,7 @@ def test_a_second_init_is_logged_and_refused(tmp_path, service):
         const init = edge.func({assemblyFile: settings.zoneConfig.startPath + '/Pomelo.dll', typeName: 'Pomelo.EdgeJS', methodName: 'init'});
         init(settings, () => init(settings, (err, result) => { console.log('second init returned ' + result); process.exit(0); }));
     """
-    env = dict(os.environ, LD_PRELOAD="/usr/lib/libmonosgen-2.0.so.1", POMELO_LOG_DIR=str(tmp_path))
+    env = dict(NODE_ENV, POMELO_LOG_DIR=str(tmp_path))
     out = subprocess.run(["node", "-e", script, json.dumps(settings)], cwd=ROOT, env=env,
                          capture_output=True, text=True, timeout=60).stdout
     assert "second init returned 0" in out

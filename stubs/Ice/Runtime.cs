@@ -117,11 +117,6 @@ namespace Ice
             }
         }
 
-        public bool isCompleted()
-        {
-            return task.IsCompleted;
-        }
-
         /// <summary>
         /// Waits for the invocation and throws its exception, as an end_ method does.
         /// </summary>

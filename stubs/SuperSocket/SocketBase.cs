@@ -21,7 +21,6 @@ namespace SuperSocket.SocketBase
         where TSession : IAppSession where TRequestInfo : IRequestInfo;
     public interface IAppServer
     {
-        ServerConfig Config { get; }
     }
     public interface IAppServer<TSession, TRequestInfo> : IAppServer where TSession : IAppSession where TRequestInfo : IRequestInfo
     {
@@ -60,7 +59,6 @@ namespace SuperSocket.SocketBase
         private readonly object sendLock = new object();
         private AppServer<TSession, TRequestInfo> server;
         private int closed;
-        public IAppServer<TSession, TRequestInfo> AppServer { get { return server; } }
         public ISocketSession SocketSession { get; private set; }
         public bool Connected { get { return SocketSession != null && Volatile.Read(ref closed) == 0; } }
         public IPEndPoint LocalEndPoint { get { return SocketSession == null ? null : SocketSession.LocalEndPoint; } }
