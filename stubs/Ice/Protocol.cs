@@ -261,7 +261,16 @@ namespace Ice
         /// </summary>
         internal void start()
         {
-            send(validateMsg, null);
+            // A peer that left (or a shutdown) before the validate message went out ends the connection here.
+            try
+            {
+                send(validateMsg, null);
+            }
+            catch (LocalException ex)
+            {
+                close(ex);
+                return;
+            }
             // With Ice.ACM.Heartbeat set, a validate message goes out every 30 seconds to keep the peer's connection alive.
             if (adapter.communicator.properties.getProperty("Ice.ACM.Heartbeat") == "3")
             {
