@@ -12,6 +12,9 @@ def bound(service, game_server, zm):
     zm.playerEnterRequest("p-conn", "z-conn", "")
     conn = Connector(service)
     conn.send("connetorId", "gs-conn")
+    # Frames of one socket are handled in order, so an echo shows the bind went through.
+    conn.send("p-conn", "bound")
+    assert conn.reply() == ("p-conn", "bound")
     yield conn
     conn.sock.close()
 
