@@ -40,10 +40,6 @@ namespace SuperSocket.Facility.Protocol
         private int bodyFilled;
         protected FixedHeaderReceiveFilter(int headerSize)
         {
-            if (headerSize <= 0)
-            {
-                throw new ArgumentOutOfRangeException("headerSize");
-            }
             header = new byte[headerSize];
         }
         protected abstract int GetBodyLengthFromHeader(byte[] header, int offset, int length);
@@ -63,12 +59,7 @@ namespace SuperSocket.Facility.Protocol
                     {
                         return;
                     }
-                    int bodyLength = GetBodyLengthFromHeader(header, 0, header.Length);
-                    if (bodyLength < 0)
-                    {
-                        throw new InvalidOperationException("negative body length " + bodyLength);
-                    }
-                    body = new byte[bodyLength];
+                    body = new byte[GetBodyLengthFromHeader(header, 0, header.Length)];
                     bodyFilled = 0;
                 }
                 // Reached with a whole header: a body of length 0 completes here even when no byte is left.
