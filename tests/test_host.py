@@ -14,10 +14,11 @@ def test_init_starts_faststream_and_ice_on_the_configured_ports(service):
     assert "INFO  PomeloService - load Ice Imp status = Ice.ObjectImpl" in service.logged()
 
 
-def test_a_missing_setting_is_printed_and_nothing_starts(tmp_path):
+def test_a_missing_setting_is_printed_reaches_the_host_as_an_error_and_nothing_starts(tmp_path):
     svc = Service(tmp_path, drop="iceConfig")
     try:
-        assert "init returned 0" in svc.output()
+        assert svc.proc.wait(timeout=60) == 1
+        assert "init returned" not in svc.output()
         assert "iceConfig" in svc.output()
         assert not listening(svc.fast) and not listening(svc.ice)
     finally:

@@ -21,7 +21,7 @@ namespace Pomelo
                 Console.WriteLine("----------------------- 启动服务【" + logConfig.serverId + "】, (" + fastStreamConfig.port + ", " + iceConfig.port + ")");
 
                 if (isInit) {
-                    log.Error("重复启动游戏！");
+                    log?.Error("重复启动游戏！");
                     return 0;
                 }
 
@@ -79,7 +79,10 @@ namespace Pomelo
 		public int close()
 		{
             // Services stop in the reverse of their start order: Ice first, then FastStream, then
-            // the zone they both use.
+            // the zone they both use. Nothing was started while the zone is not there.
+            if (zone == null) {
+                return 0;
+            }
             IceManager.instance().Stop();
             FastStream.instance().Stop();
             zone.Stop();
@@ -117,10 +120,10 @@ namespace Pomelo
                 catch (Exception e) { Console.Error.WriteLine(e); }
             }
             catch (Exception e) {
-                // If a required setting is missing, open is never called, and the caller still
-                // gets 0.
+                // If a required setting is missing, open is never called, and the caller gets the
+                // error.
                 Console.Error.WriteLine(e);
-                return 0;
+                throw;
             }
 
             // open runs on a pool thread so that the caller is not blocked during start-up.
