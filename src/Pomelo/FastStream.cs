@@ -4,9 +4,7 @@ using CommonLang.Log;
 using CommonLang.Property;
 using SuperSocket.Facility.Protocol;
 using SuperSocket.SocketBase;
-using SuperSocket.SocketBase.Command;
 using SuperSocket.SocketBase.Config;
-using SuperSocket.SocketBase.Logging;
 using SuperSocket.SocketBase.Protocol;
 namespace Pomelo
 {

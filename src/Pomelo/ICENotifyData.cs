@@ -1,7 +1,5 @@
 using System.Collections.Concurrent;
 using CommonLang;
-using CommonLang.Mt;
-using CommonLang.Net;
 using SuperSocket.SocketBase;
 using SuperSocket.SocketBase.Protocol;
 

@@ -1,8 +1,6 @@
 using System.Collections.Concurrent;
 using CommonLang;
-using CommonLang.Mt;
 using Ice;
-using IManager = CommonLang.Mt.IManager<CommonLang.Mt.IManagerThread>;
 
 namespace Pomelo
 {

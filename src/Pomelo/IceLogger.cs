@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using CommonLang;
-using CommonLang.Mt;
 using log4net;
 
 namespace Pomelo

@@ -55,23 +55,3 @@ namespace CommonLang
         }
     }
 }
-
-namespace CommonLang.Mt
-{
-    // Only here so IceConfig.cs's "using IManager = CommonLang.Mt.IManager<CommonLang.Mt.IManagerThread>;" resolves.
-    public interface IManagerThread
-    {
-    }
-
-    public interface IManager<T>
-    {
-    }
-}
-
-namespace CommonLang.Net
-{
-    // Only here so "using CommonLang.Net;" resolves.
-    public static class NetPlaceholder
-    {
-    }
-}

@@ -343,15 +343,3 @@ namespace SuperSocket.SocketBase.Config
         public int MaxRequestLength { get; set; }
     }
 } // namespace SuperSocket.SocketBase.Config
-namespace SuperSocket.SocketBase.Command
-{
-    internal static class NamespaceAnchor
-    {
-    }
-} // namespace SuperSocket.SocketBase.Command
-namespace SuperSocket.SocketBase.Logging
-{
-    internal static class NamespaceAnchor
-    {
-    }
-} // namespace SuperSocket.SocketBase.Logging
