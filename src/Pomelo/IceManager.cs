@@ -27,8 +27,8 @@ namespace Pomelo
         private Logger log = LoggerFactory.GetLogger("ICEZoneSession");
         public int failTimes = 0;
         /// <summary>
-        /// Filled elsewhere; drained only by RetryFailNotifys, which drops entries older than two
-        /// minutes.
+        /// Filled by the zone when a notification fails; drained only by RetryFailNotifys, which
+        /// drops entries older than two minutes.
         /// </summary>
         public ConcurrentQueue<ICENotifyData> notifyFailData = new ConcurrentQueue<ICENotifyData>();
 
@@ -81,14 +81,11 @@ namespace Pomelo
                 log.Info("RetryFailNotifys start begin 1: " + notifyFailData.Count);
                 callback.ice_ping();
 
-                // Cutoff: with now = 1,000,000 ms, only entries with failTime above 880,000 are
-                // resent.
+                // Only entries that failed within the last two minutes are resent.
                 long overTime = TimeUtil.GetTimestampMS() - 120000;
                 while (notifyFailData.Count > 0)
                 {
-                    // Placeholder so data is never null in the skip branch's log when TryDequeue
-                    // loses a race with another consumer.
-                    ICENotifyData data = new ICENotifyData("", "");
+                    ICENotifyData data;
                     if (notifyFailData.TryDequeue(out data) && overTime < data.failTime)
                     {
                         log.Info("RetryFailNotifys start begin 2: " + notifyFailData.Count + ", " + data.name + ", " + data.jsonData + ", time: " + data.failTime);

@@ -43,7 +43,7 @@ namespace Pomelo
         }
 
         /// <summary>
-        /// Empty and not an override; shown code never registers it as a connection close handler.
+        /// Empty and not an override; nothing registers it as a connection close handler.
         /// </summary>
         public void closed(Ice.Connection con)
         {
